@@ -336,6 +336,7 @@ namespace Storing
             this.textBoxOfferingCode.Size = new System.Drawing.Size(527, 23);
             this.textBoxOfferingCode.TabIndex = 69;
             this.textBoxOfferingCode.KeyDown += new System.Windows.Forms.KeyEventHandler(this.control_KeyDown);
+            this.textBoxOfferingCode.TextChanged += new System.EventHandler(this.textBoxOfferingCode_TextChanged);
             // 
             // labelOffering
             // 
