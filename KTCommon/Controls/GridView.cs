@@ -33,8 +33,6 @@ namespace KTCommon.Controls
 
         private List<ListHeader> headers = new List<ListHeader>();
 
-        private Form host;
-
         public GridView()
         {
             this.labelTitle.Dock = DockStyle.Top;
@@ -69,9 +67,11 @@ namespace KTCommon.Controls
             }
         }
 
+        /// <summary>
+        /// Moves the list onto its host form, hidden until shown.
+        /// </summary>
         public void Init(Form host)
         {
-            this.host = host;
             this.Visible = false;
             host.Controls.Add(this);
         }
