@@ -187,7 +187,7 @@ namespace StoringServer
                     return this.Filled(task, null);
 
                 case "GetCustomerSlotsByStoreTaskID":
-                    return new Reply(OperationResult.Unknown, "", string.Join(", ", task.CustomerSlots ?? new List<string>()));
+                    return new Reply(OperationResult.Unknown, "", string.Join(", ", task.CustomerSlots));
 
                 case "moveOfferingsToRegularSlot":
                     return this.MoveToSlot(task, query["regularSlot"]);
@@ -247,7 +247,7 @@ namespace StoringServer
         private Reply MoveToSlot(StoredTask task, string slot)
         {
             List<string> slots = task.Type == TaskType.stt_Storing ? this.Data.StorageSlots : task.CustomerSlots;
-            if (slots == null || !slots.Contains(slot))
+            if (!slots.Contains(slot))
             {
                 throw new NotFoundException("Ячейка не найдена");
             }
