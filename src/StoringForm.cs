@@ -554,7 +554,7 @@ namespace Storing
                     Utils.SetText(this.textBoxOfferingCode, "");
                     Utils.SetText(this.labelOffering, "");
                     ShowHideControlsForRegularSlot(true);
-                    this.scanner.StartScan();
+                    if (this.scanner != null) this.scanner.StartScan();
                     
                     break;
 
@@ -735,7 +735,7 @@ namespace Storing
                                 string.Format("{0} :: {1}", (storeTask.Type == TaskType.stt_Storing ? "На склад" : "Распр. рез.") , storeTask.Number ));
                             Utils.Enable(this.textBoxBucketSlot, true);
                             Utils.Focus(this.textBoxBucketSlot);
-                            this.scanner.StartScan();
+                            if (this.scanner != null) this.scanner.StartScan();
                             Guid gEmpty = Guid.Empty;
                             // GetBucketSlot sends this as the barcode parameter.
                             GetBucketSlot(gEmpty.ToString());
@@ -1434,7 +1434,7 @@ namespace Storing
         private void StoringForm_Load(object sender, EventArgs e)
         {
             // The scanner is stopped until a task is chosen. StoreTaskChanged restarts it.
-            scanner.StopScan();
+            if (this.scanner != null) this.scanner.StopScan();
             if (this.StoreTask == null)
             {
                 SelectTaskType();
