@@ -736,9 +736,8 @@ namespace Storing
                             Utils.Enable(this.textBoxBucketSlot, true);
                             Utils.Focus(this.textBoxBucketSlot);
                             if (this.scanner != null) this.scanner.StartScan();
-                            Guid gEmpty = Guid.Empty;
                             // GetBucketSlot sends this as the barcode parameter.
-                            GetBucketSlot(gEmpty.ToString());
+                            GetBucketSlot(Guid.Empty.ToString());
                             break;
                     }
                     break;
@@ -809,7 +808,7 @@ namespace Storing
 
             Utils.SetText(textBoxQuantifier, storingOffering.Barcode.Quantifier);
             Utils.SetText(textBoxQuantity, 1);
-            Utils.SetText(textBoxTotalQuantity, 1d * storingOffering.Barcode.Quantifier);
+            Utils.SetText(textBoxTotalQuantity, storingOffering.Barcode.Quantifier);
             Utils.Focus(textBoxTotalQuantity);
 
             Utils.Enable(this.textBoxOfferingCode, true);
@@ -1224,14 +1223,14 @@ namespace Storing
 
                 case Keys.Return:
                     #region Обработка ENTER
-                    if (this.textBoxBucketSlot.Equals((Control)sender))
+                    if (this.textBoxBucketSlot.Equals(sender))
                     {
                         if (!string.IsNullOrEmpty(KTCommon.Utils.GetText(this.textBoxBucketSlot)))
                         {
                             this.GetBucketSlot(KTCommon.Utils.GetText(this.textBoxBucketSlot));
                         }
                     }
-                    if (this.textBoxOfferingCode.Equals((Control)sender))
+                    if (this.textBoxOfferingCode.Equals(sender))
                     {
                         if (string.IsNullOrEmpty(KTCommon.Utils.GetText(this.textBoxOfferingCode)))
                         {
@@ -1242,7 +1241,7 @@ namespace Storing
                             this.GetOfferingWithAddToBucketSlot(KTCommon.Utils.GetText(this.textBoxOfferingCode));
                         }
                     }
-                    if (this.textBoxRegularSlot.Equals((Control)sender))
+                    if (this.textBoxRegularSlot.Equals(sender))
                     {
                         if (!string.IsNullOrEmpty(KTCommon.Utils.GetText(this.textBoxRegularSlot)))
                         {
@@ -1250,7 +1249,7 @@ namespace Storing
                             MoveOfferingsToRegularSlot(KTCommon.Utils.GetText(this.textBoxRegularSlot));
                         }
                     }
-                    if ((this.textBoxQuantity.Equals((Control)sender) || this.textBoxTotalQuantity.Equals((Control)sender)) &&
+                    if ((this.textBoxQuantity.Equals(sender) || this.textBoxTotalQuantity.Equals(sender)) &&
                         (!string.IsNullOrEmpty(KTCommon.Utils.GetText(this.textBoxQuantity)) &&
                         !string.IsNullOrEmpty(KTCommon.Utils.GetText(this.textBoxTotalQuantity))))
                     {
@@ -1267,18 +1266,18 @@ namespace Storing
                     // is the exception: there, Escape hides the slot panel instead.
                     if ((this.Equals(sender)) || string.IsNullOrEmpty(KTCommon.Utils.GetText((TextBox)sender)))
                     {
-                        if (!textBoxRegularSlot.Equals((Control)sender))
+                        if (!textBoxRegularSlot.Equals(sender))
                         {
                             this.Close();
                             break;
                         }
                     }
 
-                    if (this.textBoxBucketSlot.Equals((Control)sender))
+                    if (this.textBoxBucketSlot.Equals(sender))
                     {
                         this.BucketSlot = null;
                     }
-                    if (this.textBoxRegularSlot.Equals((Control)sender))
+                    if (this.textBoxRegularSlot.Equals(sender))
                     {
                         if (KTCommon.Utils.GetText(this.textBoxRegularSlot) == "")
                         {
@@ -1287,7 +1286,7 @@ namespace Storing
                             break;
                         }
                     }
-                    if (this.textBoxOfferingCode.Equals((Control)sender))
+                    if (this.textBoxOfferingCode.Equals(sender))
                     {
                         this.CurrentOffering = null;
                     }
@@ -1542,7 +1541,7 @@ namespace Storing
                 {
                     CurrentOffering.Barcode = oc;
                     Utils.SetText(textBoxQuantifier, CurrentOffering.Barcode.Quantifier);
-                    decimal t = Utils.StrToDecimal(this.textBoxQuantity.Text) * (decimal)CurrentOffering.Barcode.Quantifier;
+                    decimal t = Utils.StrToDecimal(this.textBoxQuantity.Text) * CurrentOffering.Barcode.Quantifier;
                     Utils.SetText(textBoxTotalQuantity, t);
                 }
                 Utils.Focus(textBoxTotalQuantity);
