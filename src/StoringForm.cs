@@ -1370,11 +1370,11 @@ namespace Storing
 
             // Total = packs times quantifier, e.g. 3 packs of 12 gives 36. A quantifier that fails
             // to parse counts as 1.
-            decimal q1 = q * Utils.StrToDecimal(this.textBoxQuantifier.Text, 1);
-            Utils.SetText(this.textBoxTotalQuantity, q1);
+            decimal total = q * Utils.StrToDecimal(this.textBoxQuantifier.Text, 1);
+            Utils.SetText(this.textBoxTotalQuantity, total);
             if (this.IsValidOfferingQuantity())
             {
-                CurrentOffering.Quantity = (double) q1;
+                CurrentOffering.Quantity = (double) total;
                 (sender as TextBox).BackColor = SystemColors.Window;
             }
             else
@@ -1401,8 +1401,8 @@ namespace Storing
                 // Inverse of textBoxQuantity_TextChanged: the pack count is total divided by
                 // quantifier, e.g. a total of 30 with a quantifier of 12 shows 2.5 packs. A
                 // quantifier that fails to parse counts as 1.
-                decimal q2 = q / Utils.StrToDecimal(this.textBoxQuantifier.Text, 1);
-                Utils.SetText(this.textBoxQuantity, q2);
+                decimal packs = q / Utils.StrToDecimal(this.textBoxQuantifier.Text, 1);
+                Utils.SetText(this.textBoxQuantity, packs);
                 if (this.IsValidOfferingQuantity())
                 {
                     // Stores the typed total as is, not packs times quantifier, so a fractional
@@ -1425,9 +1425,9 @@ namespace Storing
             // The quantity still missing: what the task needs minus what is already in the bucket
             // and already in the storage slot. Example: 100 in task, 30 in bucket, 50 stored gives
             // 20, so totals from 1 to 20 are accepted.
-            decimal cQ = (decimal)(CurrentOffering.InTask -
+            decimal needQ = (decimal)(CurrentOffering.InTask -
                 CurrentOffering.OnBucketSlot - CurrentOffering.OnRegularSlot);
-            return q > 0 && q <= cQ;
+            return q > 0 && q <= needQ;
         }
 
         private void StoringForm_Load(object sender, EventArgs e)
@@ -1541,8 +1541,8 @@ namespace Storing
                 {
                     CurrentOffering.Barcode = oc;
                     Utils.SetText(textBoxQuantifier, CurrentOffering.Barcode.Quantifier);
-                    decimal t = Utils.StrToDecimal(this.textBoxQuantity.Text) * CurrentOffering.Barcode.Quantifier;
-                    Utils.SetText(textBoxTotalQuantity, t);
+                    decimal total = Utils.StrToDecimal(this.textBoxQuantity.Text) * CurrentOffering.Barcode.Quantifier;
+                    Utils.SetText(textBoxTotalQuantity, total);
                 }
                 Utils.Focus(textBoxTotalQuantity);
             }
